@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace AdvisorUpgrade
+{
+    /// <summary>
+    /// Every failure is caught and reported as -1, so logging never throws into callers.
+    /// File.AppendAllText creates the file but not its folder, so a missing log folder makes every
+    /// call return -1.
+    /// </summary>
+    static class LogHelper
+    {
+        // String used to store log file path
+        static string logFilePath = "C:\\hp\\bin\\logs\\UpdateAdvisor.log";
+
+        #region *************************  Public release managed interface methods *******************************
+
+        /// <summary>
+        /// Log with custom message/string.
+        /// </summary>
+        /// <param name="methodname">method name to be logged.</param>
+        /// <param name="message">custom message to be logged.</param>
+        /// <returns>int : 0 : success -1 : failure</returns>
+        public static int Log(string methodname, string message)
+        {
+            try
+            {
+                File.AppendAllText(logFilePath, FormatBeforeSave(methodname, message));
+            }
+            catch 
+            {
+                return -1;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Log with exception.
+        /// </summary>
+        /// <param name="ex">Exception to be logged.</param>
+        /// <param name="methodname">method name to be logged.</param>
+        /// <returns>int : 0 : success -1 : failure</returns>
+        public static int Log(Exception ex, string methodname)
+        {
+            try
+            {
+                File.AppendAllText(logFilePath, FormatBeforeSave(ex, methodname));
+            }
+            catch
+            {
+                return -1;
+            }
+            return 0;
+        }
+
+        #endregion
+
+        #region ******************************** Private helper methods *********************************************
+
+        /// <summary>
+        /// Format the log file before writing to disk
+        /// </summary>
+        /// <param name="methodname">method name to be logged.</param>
+        /// <param name="message">custom message to be logged.</param>
+        /// <returns>string</returns>
+        private static string FormatBeforeSave(string methodname, string message)
+        {
+            try
+            {
+                StringBuilder strBuillder = new StringBuilder();
+
+                // Only the date is stamped, with no time of day. Entries from the same day can be
+                // ordered only by their position in the file.
+                strBuillder.AppendLine("Application Message -" + DateTime.Now.ToLongDateString());
+                strBuillder.AppendLine("Method Name : " + methodname + " ");
+                strBuillder.AppendLine("Message : " + message);
+                strBuillder.AppendLine();
+
+                return strBuillder.ToString();
+            }
+            catch 
+            {
+                // An empty result makes the append write nothing, and Log still returns 0.
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Format the log file before writing to disk
+        /// </summary>
+        /// <param name="ex">Exception to be logged.</param>
+        /// <param name="methodname">method name to be logged.</param>
+        /// <returns>string</returns>
+        private static string FormatBeforeSave(Exception ex, string methodname)
+        {
+            try
+            {
+                StringBuilder strBuillder = new StringBuilder();
+
+                strBuillder.AppendLine("Application Exception -" + DateTime.Now.ToLongDateString());
+                strBuillder.AppendLine("Method Name : " + methodname + " ");
+                strBuillder.AppendLine("Exception Message : " + ex.Message);
+                // AppendLine with a null Source or StackTrace writes an empty line.
+                strBuillder.AppendLine(ex.Source);
+                strBuillder.AppendLine(ex.StackTrace);
+                strBuillder.AppendLine();
+
+                return strBuillder.ToString();
+            }
+            catch
+            {
+                // A null exception also ends here, because ex.Message throws.
+                return string.Empty;
+            }
+        }
+        #endregion
+    }
+}
