@@ -113,5 +113,26 @@ namespace AdvisorUpgrade.Tests
                 Assert.False(other.HasExited);
             }
         }
+
+        [Theory]
+        [InlineData("93", true)]
+        [InlineData("94", false)]
+        [InlineData(null, true)]
+        public void ResetQuickLaunchTogglesTheBarOffAndOnBelowRelease94(string release, bool toggled)
+        {
+            using (var run = new ProgramRun())
+            {
+                if (release != null)
+                    run.SetValue(SystemProperties, "release", release);
+
+                string output = run.Run("resetquicklaunch").Output;
+
+                Assert.Equal(toggled ? QuickLaunchToggles : "", output);
+            }
+        }
+
+        const string QuickLaunchToggles =
+            "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=0\n" +
+            "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=1\n";
     }
 }

@@ -83,6 +83,7 @@ namespace AdvisorUpgrade.Tests
             info.EnvironmentVariables["LANG"] = Lang;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Folder, "registry");
+            info.EnvironmentVariables["LD_LIBRARY_PATH"] = stubs;
             info.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(stubs, "libwinpaths.so");
             using (Process process = Process.Start(info))
             {
