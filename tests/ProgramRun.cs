@@ -83,8 +83,9 @@ namespace AdvisorUpgrade.Tests
             info.EnvironmentVariables["LANG"] = Lang;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Folder, "registry");
+            info.EnvironmentVariables["PATH"] = stubs + ":" + info.EnvironmentVariables["PATH"];
             info.EnvironmentVariables["LD_LIBRARY_PATH"] = stubs;
-            info.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(stubs, "libwinpaths.so");
+            info.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(stubs, "libwinpaths.so") + ":" + Path.Combine(stubs, "libkernel32.so");
             using (Process process = Process.Start(info))
             {
                 string output = process.StandardOutput.ReadToEnd();
