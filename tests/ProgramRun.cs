@@ -63,7 +63,6 @@ namespace AdvisorUpgrade.Tests
         {
             string copy = Path.Combine(Folder, name);
             File.Copy("/bin/sleep", copy);
-            Process.Start("chmod", "+x \"" + copy + "\"").WaitForExit();
             Process process = Process.Start(new ProcessStartInfo(copy, "60") { UseShellExecute = false });
             started.Add(process);
             return process;
