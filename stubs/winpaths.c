@@ -14,9 +14,10 @@
 
 typedef int (*stat_function)(const char *, struct stat *);
 
-static int stat_with_slashes(const char *name, const char *path, struct stat *buf)
+static stat_function real_stat, real_lstat;
+
+static int stat_with_slashes(stat_function real, const char *path, struct stat *buf)
 {
-    stat_function real = (stat_function)dlsym(RTLD_NEXT, name);
     int result = real(path, buf);
     if (result == -1 && (errno == ENOENT || errno == ENOTDIR) && strchr(path, '\\') != NULL)
     {
@@ -32,10 +33,14 @@ static int stat_with_slashes(const char *name, const char *path, struct stat *bu
 
 int stat(const char *path, struct stat *buf)
 {
-    return stat_with_slashes("stat", path, buf);
+    if (real_stat == NULL)
+        real_stat = (stat_function)dlsym(RTLD_NEXT, "stat");
+    return stat_with_slashes(real_stat, path, buf);
 }
 
 int lstat(const char *path, struct stat *buf)
 {
-    return stat_with_slashes("lstat", path, buf);
+    if (real_lstat == NULL)
+        real_lstat = (stat_function)dlsym(RTLD_NEXT, "lstat");
+    return stat_with_slashes(real_lstat, path, buf);
 }

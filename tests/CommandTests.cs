@@ -6,14 +6,12 @@ namespace AdvisorUpgrade.Tests
 {
     public class CommandTests
     {
-        const string SystemProperties = @"SOFTWARE\MellaDor\System Properties";
-
         [Fact]
         public void CpeExitCodeZeroAfterAnOldAdvisorAsksForAReboot()
         {
             using (var run = new ProgramRun())
             {
-                run.SetValue(SystemProperties, "AdvisorCurrentVersion", "15");
+                run.SetValue(ProgramRun.SystemProperties, "AdvisorCurrentVersion", "15");
 
                 // Unix keeps 8 bits of the exit status: 3010 is seen as 194.
                 Assert.Equal(3010 % 256, run.Run("cpeexitcode", "0").ExitCode);
@@ -31,7 +29,7 @@ namespace AdvisorUpgrade.Tests
             using (var run = new ProgramRun())
             {
                 if (storedVersion != null)
-                    run.SetValue(SystemProperties, "AdvisorCurrentVersion", storedVersion);
+                    run.SetValue(ProgramRun.SystemProperties, "AdvisorCurrentVersion", storedVersion);
 
                 Assert.Equal(expected, run.Run("cpeexitcode", code).ExitCode);
                 Assert.Equal(expected.ToString(), File.ReadAllText(run.Drive("hp/bin/logs/cpeExitCode.txt")));
@@ -54,7 +52,7 @@ namespace AdvisorUpgrade.Tests
             using (var run = new ProgramRun())
             {
                 string[] gadgets = MakeGadgets(run);
-                run.SetValue(SystemProperties, "AdvisorNonDashMode", "true");
+                run.SetValue(ProgramRun.SystemProperties, "AdvisorNonDashMode", "true");
 
                 run.Run("removesidebargadget");
 
@@ -72,7 +70,7 @@ namespace AdvisorUpgrade.Tests
             {
                 string[] gadgets = MakeGadgets(run);
                 if (nonDashMode != null)
-                    run.SetValue(SystemProperties, "AdvisorNonDashMode", nonDashMode);
+                    run.SetValue(ProgramRun.SystemProperties, "AdvisorNonDashMode", nonDashMode);
                 run.Lang = lang;
 
                 run.Run("removesidebargadget");
@@ -123,16 +121,12 @@ namespace AdvisorUpgrade.Tests
             using (var run = new ProgramRun())
             {
                 if (release != null)
-                    run.SetValue(SystemProperties, "release", release);
+                    run.SetValue(ProgramRun.SystemProperties, "release", release);
 
                 string output = run.Run("resetquicklaunch").Output;
 
-                Assert.Equal(toggled ? QuickLaunchToggles : "", output);
+                Assert.Equal(toggled ? ProgramRun.QuickLaunchToggles : "", output);
             }
         }
-
-        const string QuickLaunchToggles =
-            "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=0\n" +
-            "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=1\n";
     }
 }

@@ -11,7 +11,6 @@ namespace AdvisorUpgrade.Tests
     /// </summary>
     public class ForceUninstallTests : IDisposable
     {
-        const string SystemProperties = @"SOFTWARE\MellaDor\System Properties";
         const string Products = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
         const string Uninstall = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
         const string Feeds = @"SOFTWARE\MellaDor\IXVEVO Advisor\ExperienceCenter\Feeds";
@@ -58,12 +57,10 @@ namespace AdvisorUpgrade.Tests
 
             string output = run.Run("forceuninstall", "32").Output;
 
-            Assert.Equal(Uninstalled +
-                "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=0\n" +
-                "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=1\n", output);
+            Assert.Equal(Uninstalled + ProgramRun.QuickLaunchToggles, output);
             Assert.True(advisor.WaitForExit(5000));
-            Assert.Equal("true", run.GetValue(SystemProperties, "AdvisorNonDashMode"));
-            Assert.Equal("31", run.GetValue(SystemProperties, "AdvisorCurrentVersion"));
+            Assert.Equal("true", run.GetValue(ProgramRun.SystemProperties, "AdvisorNonDashMode"));
+            Assert.Equal("31", run.GetValue(ProgramRun.SystemProperties, "AdvisorCurrentVersion"));
             Assert.False(run.KeyExists(@"SOFTWARE\MellaDor\IXVEVO Advisor"));
             Assert.False(File.Exists(Shortcuts[0]) || File.Exists(Shortcuts[1]));
             Assert.False(Directory.Exists(InstallFolder));
@@ -74,7 +71,7 @@ namespace AdvisorUpgrade.Tests
                 { "modelnumber", "p6000" }, { "cycle", "70;HP Pavilion" },
             };
             for (int i = 0; i < properties.GetLength(0); i++)
-                Assert.Equal(properties[i, 1], run.GetValue(SystemProperties, properties[i, 0]));
+                Assert.Equal(properties[i, 1], run.GetValue(ProgramRun.SystemProperties, properties[i, 0]));
         }
 
         [Theory]
@@ -87,7 +84,7 @@ namespace AdvisorUpgrade.Tests
             Assert.Equal("", run.Run("forceuninstall", "32").Output);
 
             Assert.True(Directory.Exists(InstallFolder));
-            Assert.Null(run.GetValue(SystemProperties, "AdvisorNonDashMode"));
+            Assert.Null(run.GetValue(ProgramRun.SystemProperties, "AdvisorNonDashMode"));
             Assert.Equal(feedRemoved, run.GetValue(Feeds, "98") == null);
             Assert.Equal("feed", run.GetValue(Feeds, "99"));
         }
@@ -96,14 +93,14 @@ namespace AdvisorUpgrade.Tests
         public void ForceUninstallFindsAProductOnlyUnderTheUninstallKeyAndKeepsStoredProperties()
         {
             AddProduct(Uninstall + @"\" + ProductId, DefaultLocation, "3.1.5");
-            run.SetValue(SystemProperties, "country", "DE");
-            run.SetValue(SystemProperties, "pcbrand", "Compaq");
+            run.SetValue(ProgramRun.SystemProperties, "country", "DE");
+            run.SetValue(ProgramRun.SystemProperties, "pcbrand", "Compaq");
 
             Assert.StartsWith(Uninstalled, run.Run("forceuninstall").Output);
 
             Assert.False(Directory.Exists(InstallFolder));
-            Assert.Equal("DE", run.GetValue(SystemProperties, "country"));
-            Assert.Equal("70;Compaq", run.GetValue(SystemProperties, "cycle"));
+            Assert.Equal("DE", run.GetValue(ProgramRun.SystemProperties, "country"));
+            Assert.Equal("70;Compaq", run.GetValue(ProgramRun.SystemProperties, "cycle"));
         }
 
         public void Dispose()

@@ -19,6 +19,13 @@ namespace AdvisorUpgrade.Tests
     /// </summary>
     sealed class ProgramRun : IDisposable
     {
+        public const string SystemProperties = @"SOFTWARE\MellaDor\System Properties";
+
+        /// <summary>What the taskbar stand-in prints when the quick launch bar is reset.</summary>
+        public const string QuickLaunchToggles =
+            "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=0\n" +
+            "SendMessage hWnd=0x10010 Msg=0x4ED wParam=0 lParam=1\n";
+
         public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
         static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdvisorUpgrade.exe");
 
