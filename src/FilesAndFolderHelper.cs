@@ -339,8 +339,8 @@ namespace AdvisorUpgrade
                             if (!string.IsNullOrEmpty(keyName) &&
                                 keyName.Trim().ToLowerInvariant() == compareKeyName.ToLowerInvariant())
                             {
-                                regKey.DeleteSubKeyTree(keyName);
-                                regKey.Close();
+                                using (regKey)
+                                    regKey.DeleteSubKeyTree(keyName);
                                 return 0;
                             }
                         }
@@ -377,8 +377,9 @@ namespace AdvisorUpgrade
             catch (Exception ex)
             {
                 LogHelper.Log(ex, "DeleteFilesAndFolders");
-                // The fallback always returns 0, so a partly failed removal still reports success.
-                return CleanRemainingFiles(path);
+                // The fallback leaves path itself in place, so the removal is reported as failed.
+                CleanRemainingFiles(path);
+                return -1;
             }
         }
 
@@ -394,21 +395,29 @@ namespace AdvisorUpgrade
                 folders = Directory.GetDirectories(path);
                 foreach (string folder in folders)
                 {
-                    string[] files = Directory.GetFiles(folder);
-                    foreach (string file in files)
+                    // A folder that cannot be listed is logged, and the other folders are still cleaned.
+                    try
                     {
-                        try
+                        string[] files = Directory.GetFiles(folder);
+                        foreach (string file in files)
                         {
-                            File.Delete(file);
+                            try
+                            {
+                                File.Delete(file);
+                            }
+                            catch (Exception ex)
+                            {
+                                LogHelper.Log(ex, "CleanRemainingFiles");
+                            }
                         }
-                        catch (Exception ex)
-                        {
-                            LogHelper.Log(ex, "CleanRemainingFiles");
-                        }
+                        // Recursion runs first so the folder is as empty as possible before its own
+                        // Delete is attempted.
+                        CleanRemainingFiles(folder);
                     }
-                    // Recursion runs first so the folder is as empty as possible before its own
-                    // Delete is attempted.
-                    CleanRemainingFiles(folder);
+                    catch (Exception ex)
+                    {
+                        LogHelper.Log(ex, "CleanRemainingFiles");
+                    }
                     try
                     {
                         DirectoryInfo di = new DirectoryInfo(folder);

@@ -44,10 +44,14 @@ namespace AdvisorUpgrade
                         // product.
                         try
                         {
+                            if (subkey != null)
+                                subkey.Close();
                             subkey = regKey.OpenSubKey(subKeyName);
                             if (subkey != null)
                             {
+                                RegistryKey productKey = subkey;
                                 subkey = subkey.OpenSubKey(Constants.advisorRegInstallProp);
+                                productKey.Close();
                                 if (subkey != null)
                                 {
                                     val = subkey.GetValue(Constants.advisorRegInstallLoc);
@@ -142,6 +146,8 @@ namespace AdvisorUpgrade
                     {
                         try
                         {
+                            if (subkey != null)
+                                subkey.Close();
                             subkey = regKey.OpenSubKey(subKeyName);
                             if (subkey != null)
                             {

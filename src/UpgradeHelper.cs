@@ -59,7 +59,8 @@ namespace AdvisorUpgrade
 
                 if (regKey != null)
                 {
-                    int.TryParse((string)regKey.GetValue("release"), out releaseNumber);
+                    using (regKey)
+                        int.TryParse((string)regKey.GetValue("release"), out releaseNumber);
                 }              
             }
             catch (Exception ex)

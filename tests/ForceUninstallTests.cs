@@ -74,6 +74,22 @@ namespace AdvisorUpgrade.Tests
                 Assert.Equal(properties[i, 1], run.GetValue(ProgramRun.SystemProperties, properties[i, 0]));
         }
 
+        [Fact]
+        public void ForceUninstallGoesOnWhenASubfolderCannotBeListed()
+        {
+            AddProduct(Products + @"\" + ProductId + @"\InstallProperties", DefaultLocation, "3.1.5");
+            string locked = Path.Combine(InstallFolder, "locked");
+            Directory.CreateDirectory(locked);
+            File.WriteAllText(Path.Combine(locked, "feeds.xml"), "");
+            Process.Start("chmod", "000 \"" + locked + "\"").WaitForExit();
+            run.HonourAccessRights = true;
+
+            Assert.Equal(Uninstalled + ProgramRun.QuickLaunchToggles, run.Run("forceuninstall", "32").Output);
+
+            Assert.Equal("70;HP Pavilion", run.GetValue(ProgramRun.SystemProperties, "cycle"));
+            Assert.False(File.Exists(Path.Combine(InstallFolder, "bin", "HPAdvisor.exe")));
+        }
+
         [Theory]
         [InlineData(DefaultLocation, "3.2", true)]
         [InlineData(@"\Other\IXVEVO Advisor\", "3.1.5", false)]

@@ -31,6 +31,8 @@ namespace AdvisorUpgrade.Tests
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "advisor-" + Guid.NewGuid().ToString("N"));
         public string Lang = "en_US.UTF-8";
+        /// <summary>Runs the program as an account that access rights hold for, even when the tests run as root.</summary>
+        public bool HonourAccessRights;
         readonly List<Process> started = new List<Process>();
 
         public ProgramRun()
@@ -79,7 +81,9 @@ namespace AdvisorUpgrade.Tests
         public (int ExitCode, string Output) Run(params string[] args)
         {
             string stubs = Path.Combine(Root, "stubs");
-            var info = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", args))
+            string command = "\"" + Exe + "\" " + string.Join(" ", args);
+            bool dropRights = HonourAccessRights && Environment.UserName == "root";
+            var info = new ProcessStartInfo(dropRights ? "setpriv" : "mono", dropRights ? "--bounding-set=-dac_override,-dac_read_search mono " + command : command)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
