@@ -109,8 +109,8 @@ namespace AdvisorUpgrade
         }
 
         /// <summary>
-        /// args[1] is the upgrade-only version on the major*10+minor scale. It defaults to 32, the
-        /// same value as Constants.advisorUpgradeonlyversion. Only installs below it are removed.
+        /// args[1] is the upgrade-only version on the major*10+minor scale. It defaults to
+        /// Constants.advisorUpgradeonlyversion, 32. Only installs below it are removed.
         /// </summary>
         private static void ForceUninstall(string[] args)
         {
@@ -119,7 +119,7 @@ namespace AdvisorUpgrade
 
             // Read the parameter passed in the command line.
             if (args == null || args.Length <= 1 || string.IsNullOrEmpty(args[1]) || !int.TryParse(args[1], out upgradeOnly))
-                upgradeOnly = 32;  // gets executed when args are not passed or args[1] is not a int.
+                upgradeOnly = Constants.advisorUpgradeonlyversion;  // gets executed when args are not passed or args[1] is not a int.
 
             // Delete useless Advisor Flag from Registry
             FilesAndFolderHelper.DeleteUpdateFlagInRegistry(Constants.nonDashMode);

@@ -13,7 +13,7 @@ namespace AdvisorUpgrade
         public static int RemoveExistingProduct(string installDirPath, RegistryKey regKey, string regKeyPath)
         {
             FilesAndFolderHelper.RemoveECFeedsRegistryEntries(regKey, regKeyPath);
-            FilesAndFolderHelper.RemoveRegistryEntries(Registry.LocalMachine, "SOFTWARE\\MellaDor", "IXVEVO Advisor");
+            FilesAndFolderHelper.RemoveRegistryEntries(Registry.LocalMachine, Constants.advisorRegKey, Constants.advisorRegKeyName);
             FilesAndFolderHelper.RemoveProgramShortCuts();
             // Runs only after the shortcut and registry cleanup; its result alone becomes the
             // return value, so failures of the earlier steps are logged but not reported.
@@ -27,13 +27,13 @@ namespace AdvisorUpgrade
                 // Gadget folders are removed only when the UI language is English; any other
                 // language returns -1 without touching disk.
                 if (!string.IsNullOrEmpty(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) &&
-                    CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToLowerInvariant() == "en".ToLowerInvariant())
+                    CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToLowerInvariant() == Constants.eclangResSupport.ToLowerInvariant())
                 {
                     //Enlgish
-                    FilesAndFolderHelper.DeleteFilesAndFolders("C:\\Program Files\\Windows Sidebar\\Gadgets\\ExperienceCenter.gadget");
+                    FilesAndFolderHelper.DeleteFilesAndFolders(Constants.ecSidebarGadgetPath32Bit);
                     // Both Program Files locations are tried because DeleteFilesAndFolders skips a
                     // folder that does not exist.
-                    FilesAndFolderHelper.DeleteFilesAndFolders("C:\\Program Files (x86)\\Windows Sidebar\\Gadgets\\ExperienceCenter.gadget");
+                    FilesAndFolderHelper.DeleteFilesAndFolders(Constants.ecSidebarGadgetPath64Bit);
                     return 0;
                 }
             }
@@ -51,7 +51,7 @@ namespace AdvisorUpgrade
             RegistryKey rk = null;
             try
             {
-                rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MellaDor\\System Properties", true);
+                rk = Registry.LocalMachine.OpenSubKey(Constants.systemProperties, true);
                 if (rk != null)
                 {
                     // A missing value returns -1, the same code as an error, so callers cannot
@@ -80,13 +80,13 @@ namespace AdvisorUpgrade
             RegistryKey rk = null;
             try
             {
-                rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MellaDor\\System Properties", true);
+                rk = Registry.LocalMachine.OpenSubKey(Constants.systemProperties, true);
                 // CreateSubKey's result is discarded and the key reopened writable, so rk stays
                 // the only handle closed in finally.
                 if (rk == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MellaDor\\System Properties");
-                    rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MellaDor\\System Properties", true);
+                    Registry.LocalMachine.CreateSubKey(Constants.systemProperties);
+                    rk = Registry.LocalMachine.OpenSubKey(Constants.systemProperties, true);
                 }
                 // An existing flag is never overwritten; a second call with a different regValue
                 // still returns 0.
@@ -112,7 +112,7 @@ namespace AdvisorUpgrade
             RegistryKey rk = null;
             try
             {
-                rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MellaDor\\System Properties", true);
+                rk = Registry.LocalMachine.OpenSubKey(Constants.systemProperties, true);
                 if (rk != null)
                 {
                     // The cast throws for a non-string value such as a DWORD; that lands in the
@@ -175,14 +175,14 @@ namespace AdvisorUpgrade
             try
             {
                 //Update SystemProperties
-                if (!File.Exists("c:\\hp\\bin\\RStonePost.INI")) return -1;
-                parser = new INIFileParser("c:\\hp\\bin\\RStonePost.INI");
+                if (!File.Exists(Constants.iniFile)) return -1;
+                parser = new INIFileParser(Constants.iniFile);
 
-                rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MellaDor\\System Properties", true);
+                rk = Registry.LocalMachine.OpenSubKey(Constants.systemProperties, true);
                 if (rk == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MellaDor\\System Properties");
-                    rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MellaDor\\System Properties", true);
+                    Registry.LocalMachine.CreateSubKey(Constants.systemProperties);
+                    rk = Registry.LocalMachine.OpenSubKey(Constants.systemProperties, true);
                 }
 
                 // Every property below is written only when absent, so earlier values survive
@@ -310,7 +310,7 @@ namespace AdvisorUpgrade
                             // Matches a value named "98" after trimming; the false argument
                             // suppresses the exception if it vanished meanwhile.
                             if (!string.IsNullOrEmpty(keyName) &&
-                                "98".ToLowerInvariant() == keyName.Trim().ToLowerInvariant())
+                                Constants.ecRegistryValue.ToLowerInvariant() == keyName.Trim().ToLowerInvariant())
                                 regKey.DeleteValue(keyName, false);
                         }
                         regKey.Close();

@@ -12,7 +12,7 @@ namespace AdvisorUpgrade
     static class LogHelper
     {
         // String used to store log file path
-        static string logFilePath = "C:\\hp\\bin\\logs\\UpdateAdvisor.log";
+        static string logFilePath = Constants.logFilePath;
 
         #region *************************  Public release managed interface methods *******************************
 
