@@ -37,14 +37,16 @@ namespace AdvisorUpgrade
         public const string cpeExitCodefilepath = "c:\\hp\\bin\\logs\\cpeExitCode.txt";
 
         // cpe exit code
-        public const int rebootRequiredFlag = 3010;
         /// <summary>
         /// 3010 is the Windows Installer code for success with a reboot required.
-        /// rebootRequiredVersion uses the major*10+minor scale, so 20 stands for 2.0.
         /// </summary>
+        public const int rebootRequiredFlag = 3010;
         public const int rebootNotRequiredFlag = 0;
 
         // advisor version number
+        /// <summary>
+        /// rebootRequiredVersion uses the major*10+minor scale, so 20 stands for 2.0.
+        /// </summary>
         public const int rebootRequiredVersion = 20;
 
         // quick launch identifier Code
@@ -66,15 +68,15 @@ namespace AdvisorUpgrade
         /// </summary>
         public const int advisorUpgradeonlyversion = 32;
         public const string advisorRegDisplayVersion = "DisplayVersion";
+        public const string advisorRegUninstallString = "UninstallString";
+
+
+        // Advisor uninstall switch
         /// <summary>
         /// UninstallAdvisor appends the quiet switch to the second space-separated token of
         /// UninstallString, so the switch must start with a space. /qn runs msiexec with no UI, and
         /// REBOOT=ReallySuppress prevents an automatic restart.
         /// </summary>
-        public const string advisorRegUninstallString = "UninstallString";
-
-
-        // Advisor uninstall switch
         public const string quietModeUninstall = " /qn REBOOT=ReallySuppress";
 
         // SSDK application name
