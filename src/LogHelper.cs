@@ -68,16 +68,16 @@ namespace AdvisorUpgrade
         {
             try
             {
-                StringBuilder strBuillder = new StringBuilder();
+                StringBuilder strBuilder = new StringBuilder();
 
                 // Only the date is stamped, with no time of day. Entries from the same day can be
                 // ordered only by their position in the file.
-                strBuillder.AppendLine("Application Message -" + DateTime.Now.ToLongDateString());
-                strBuillder.AppendLine("Method Name : " + methodname + " ");
-                strBuillder.AppendLine("Message : " + message);
-                strBuillder.AppendLine();
+                strBuilder.AppendLine("Application Message -" + DateTime.Now.ToLongDateString());
+                strBuilder.AppendLine("Method Name : " + methodname + " ");
+                strBuilder.AppendLine("Message : " + message);
+                strBuilder.AppendLine();
 
-                return strBuillder.ToString();
+                return strBuilder.ToString();
             }
             catch 
             {
@@ -96,17 +96,17 @@ namespace AdvisorUpgrade
         {
             try
             {
-                StringBuilder strBuillder = new StringBuilder();
+                StringBuilder strBuilder = new StringBuilder();
 
-                strBuillder.AppendLine("Application Exception -" + DateTime.Now.ToLongDateString());
-                strBuillder.AppendLine("Method Name : " + methodname + " ");
-                strBuillder.AppendLine("Exception Message : " + ex.Message);
+                strBuilder.AppendLine("Application Exception -" + DateTime.Now.ToLongDateString());
+                strBuilder.AppendLine("Method Name : " + methodname + " ");
+                strBuilder.AppendLine("Exception Message : " + ex.Message);
                 // AppendLine with a null Source or StackTrace writes an empty line.
-                strBuillder.AppendLine(ex.Source);
-                strBuillder.AppendLine(ex.StackTrace);
-                strBuillder.AppendLine();
+                strBuilder.AppendLine(ex.Source);
+                strBuilder.AppendLine(ex.StackTrace);
+                strBuilder.AppendLine();
 
-                return strBuillder.ToString();
+                return strBuilder.ToString();
             }
             catch
             {

@@ -213,19 +213,19 @@ namespace AdvisorUpgrade
             // REBOOT=ReallySuppress".
             ProcessStartInfo PInfo = null;
             string arguments;
-            string[] temparr;
+            string[] tokens;
             Process process = null;
 
             try
             {
                 // parse the uninstall string of the advisor Feed, and create the install arguments
-                temparr = uninstallString.Split(new char[] { ' ' });
-                if (temparr != null && temparr.Length > 0 && !string.IsNullOrEmpty(temparr[0]) && !string.IsNullOrEmpty(temparr[1]))
+                tokens = uninstallString.Split(new char[] { ' ' });
+                if (tokens != null && tokens.Length > 0 && !string.IsNullOrEmpty(tokens[0]) && !string.IsNullOrEmpty(tokens[1]))
                 {
-                    arguments = temparr[1] + Constants.quietModeUninstall;
+                    arguments = tokens[1] + Constants.quietModeUninstall;
 
                     // start the uninstallation process
-                    PInfo = new ProcessStartInfo(temparr[0], arguments);
+                    PInfo = new ProcessStartInfo(tokens[0], arguments);
                     PInfo.CreateNoWindow = true;
                     PInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     // The wait is at most 420000 ms, which is 7 minutes. A timeout still returns 0
@@ -265,30 +265,30 @@ namespace AdvisorUpgrade
             // version. Errors are logged and return false.
             try
             {
-                object displayVersionRegkey = regKey.GetValue(name);
+                object displayVersion = regKey.GetValue(name);
                 string value = string.Empty;
-                string[] idx;
+                string[] versionParts;
                 int majorver = 0;
                 int minorver = 0;
                 int currentVersion = 0;
 
-                if (displayVersionRegkey != null)
+                if (displayVersion != null)
                 {
                     // read version from registry
-                    value = displayVersionRegkey.ToString().Trim();
+                    value = displayVersion.ToString().Trim();
 
                     if (!string.IsNullOrEmpty(value))
                     {
                         // refine the version value by removing the '.' delimiter
-                        idx = value.Split(new char[] { '.' });
+                        versionParts = value.Split(new char[] { '.' });
                         // A value without a '.' stores nothing and returns false. Every dotted
                         // version overwrites AdvisorCurrentVersion, so the last product checked
                         // wins.
-                        if (idx != null && idx.Length > 1)
+                        if (versionParts != null && versionParts.Length > 1)
                         {
-                            if (!string.IsNullOrEmpty(idx[0]))
+                            if (!string.IsNullOrEmpty(versionParts[0]))
                             {
-                                if (int.TryParse(idx[0], out majorver))
+                                if (int.TryParse(versionParts[0], out majorver))
                                 {
                                     // An unparsable minor leaves currentVersion at 0, which is
                                     // below any positive upgrade-only version. An unparsable major
@@ -296,9 +296,9 @@ namespace AdvisorUpgrade
                                     majorver = majorver * 10;
                                 }
                             }
-                            if (!string.IsNullOrEmpty(idx[1]))
+                            if (!string.IsNullOrEmpty(versionParts[1]))
                             {
-                                if (int.TryParse(idx[1], out minorver))
+                                if (int.TryParse(versionParts[1], out minorver))
                                 {
                                     currentVersion = majorver + minorver;
                                 }

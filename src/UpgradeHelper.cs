@@ -16,15 +16,15 @@ namespace AdvisorUpgrade
         {
             // When no instance is running, this returns 0. The first Kill or Close that throws
             // ends the loop, so any remaining instances keep running and -1 is returned.
-            Process[] pArry = null;
+            Process[] processes = null;
 
             try
             {
                 // Get the running process instances for processName
-                pArry = Process.GetProcessesByName(processName);
+                processes = Process.GetProcessesByName(processName);
 
                 // Kill the existing process instances
-                foreach (Process p in pArry)
+                foreach (Process p in processes)
                 {
                     // Kill does not wait for the process to exit.
                     p.Kill();
@@ -38,7 +38,7 @@ namespace AdvisorUpgrade
             }
             finally
             {
-                pArry = null;
+                processes = null;
             }
             return 0;
         }
