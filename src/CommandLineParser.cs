@@ -13,8 +13,7 @@ namespace AdvisorUpgrade
         {
             #region process the command line
 
-            string cmdline = commandLine.ToLower();
-            switch (cmdline)
+            switch (commandLine.ToLower())
             {
                 case "cpeexitcode":
                     {

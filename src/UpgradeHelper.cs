@@ -54,8 +54,7 @@ namespace AdvisorUpgrade
             int releaseNumber = 0;
             try
             {
-                RegistryKey regKey = Registry.LocalMachine;
-                regKey = regKey.OpenSubKey(Constants.systemProperties);
+                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(Constants.systemProperties);
 
                 if (regKey != null)
                 {
